@@ -68,7 +68,7 @@ namespace TextPet
 		static IEnumerable<int> Offsets(string source) => (source.StartsWith("0x") ? new[] { source } : File.ReadAllLines(source))
 			.Where(l => l.Trim() != "").Select(l => Convert.ToInt32(l.Trim(), 16));
 
-		// Hands write each archive and its file
+		// Hands each archive and its file to write
 		static void Dump(string[] args, int index, string ext, Action<string, List<byte[]>> write)
 		{
 			var rom = Rom(args[0], args[index - 1]);
@@ -96,11 +96,11 @@ namespace TextPet
 		// The scripts, or null where no archive is valid
 		public static List<byte[]> Scripts(byte[] data, int offset)
 		{
-			int p0 = offset + 2 > data.Length ? 0 : data[offset] | data[offset + 1] << 8, at = offset + p0, end;
-			if (p0 < 2 || p0 % 2 > 0 || at > data.Length)
+			int tableSize = offset + 2 > data.Length ? 0 : data[offset] | data[offset + 1] << 8, at = offset + tableSize, end;
+			if (tableSize < 2 || tableSize % 2 > 0 || at > data.Length)
 				return null;
 			var scripts = new List<byte[]>();
-			for (int i = offset; i < offset + p0; i += 2)
+			for (int i = offset; i < offset + tableSize; i += 2)
 			{
 				if (offset + (data[i] | data[i + 1] << 8) != at || (end = Array.IndexOf(data, (byte)0xE7, at) + 1) == 0)
 					return null;
